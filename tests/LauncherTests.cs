@@ -203,4 +203,167 @@ public class LauncherTests : IDisposable
         Assert.Contains("disc image the game was built from is gone", text);
         Assert.EndsWith("Full log: " + Game.RedactPrivate(log), text);
     }
+
+    // J8: with VERSION, a quiet check at start, a check, an install that restarts, and errors as the notice.
+    [Fact]
+    public void UpdateChecksAndInstallsARelease()
+    {
+        var form = Open();
+        Call(form, "Update", false);
+        Assert.Equal("Updates are for the release ZIP; this is a source checkout", Get<string>(form, "notice"));
+        form.Close();
+        File.WriteAllText(Path.Combine(Root, "VERSION"), "0.9.1\n");
+        // Updater reads VERSION once, so the release install runs in a domain of its own.
+        var domain = AppDomain.CreateDomain("release", null, AppDomain.CurrentDomain.SetupInformation);
+        try { domain.DoCallBack(UpdateRelease); }
+        finally { AppDomain.Unload(domain); Kill("Launcher.exe"); }
+    }
+
+    private static void UpdateRelease()
+    {
+        Directory.CreateDirectory(Path.Combine(Root, "releases", "0.9.0"));
+        Directory.CreateDirectory(Path.Combine(Root, "releases", "0.10.0"));
+        File.WriteAllText(Path.Combine(Root, "releases", "0.10.0", "NEWS.txt"), "new");
+        var form = Open();
+        Until(() => Get<string>(form, "pending") == "0.10.0");
+        Assert.Null(Get<string>(form, "notice"));
+        Directory.Move(Path.Combine(Root, "releases"), Path.Combine(Root, "build"));
+        Call(form, "Update", false);
+        Until(() => !Get<bool>(form, "updating"));
+        Assert.Equal("Can't reach the release server", Get<string>(form, "notice"));
+        Directory.Move(Path.Combine(Root, "build"), Path.Combine(Root, "releases"));
+        var texts = Answering(() =>
+        {
+            Call(form, "Update", false);
+            Until(() => form.IsDisposed);
+        }, Reply(DialogResult.OK));
+        Assert.StartsWith("Updated to 0.10.0.", Assert.Single(texts));
+        Assert.Equal("0.10.0", File.ReadAllText(Path.Combine(Root, "VERSION")).Trim());
+        Assert.True(File.Exists(Path.Combine(Root, "NEWS.txt")));
+        Until(() => Processes("Launcher.exe").Length > 0);
+        File.Delete(Path.Combine(Root, "NEWS.txt"));
+        form = Open();
+        Until(() => !Get<bool>(form, "updating"));
+        Call(form, "Update", false);
+        Until(() => !Get<bool>(form, "updating"));
+        Assert.Equal("You have the latest version", Get<string>(form, "notice"));
+    }
+
+    [System.Runtime.InteropServices.DllImport("libX11")]
+    private static extern int XChangeProperty(IntPtr display, IntPtr window, IntPtr property, IntPtr type, int format, int mode, ref IntPtr data, int count);
+
+    // J9: a controller's A enters, the D-pad moves and repeats after 400 ms, the stick moves, B goes back.
+    [Fact]
+    public void ControllerDrivesTheMenu()
+    {
+        var state = Path.Combine(Root, "private", "pad.txt");
+        Directory.CreateDirectory(Path.GetDirectoryName(state));
+        Environment.SetEnvironmentVariable("XINPUT_STATE", state);
+        var form = Open();
+        Get<Timer>(form, "padTimer").Stop();
+        // Xvfb has no window manager to mark the window active, so the test does, as one would.
+        var x11 = typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUIX11");
+        Func<string, IntPtr> x = name => (IntPtr)x11.GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+        var window = form.Handle;
+        XChangeProperty(x("DisplayHandle"), x("RootWindow"), x("_NET_ACTIVE_WINDOW"), (IntPtr)33, 32, 0, ref window, 1);
+        Assert.Equal(form, Form.ActiveForm);
+        Action<string> tick = line => { File.WriteAllText(state, "\n" + line); Call(form, "PadTick"); };
+        Answering(() =>
+        {
+            tick("0x1000 0 0");
+            tick("0x1000 0 0");
+        }, Reply(DialogResult.Cancel));
+        Assert.True(Get<bool>(form, "inPage"));
+        Assert.Equal(0, Get<int>(form, "row"));
+        tick("0x8 0 0");
+        tick("0x8 0 0");
+        Assert.Equal(1, Get<int>(form, "row"));
+        System.Threading.Thread.Sleep(450);
+        tick("0x8 0 0");
+        Assert.Equal(2, Get<int>(form, "row"));
+        tick("0x2000 0 0");
+        Assert.False(Get<bool>(form, "inPage"));
+        tick("0 -20000 0");
+        Assert.Equal(3, Get<int>(form, "menu"));
+        Environment.SetEnvironmentVariable("XINPUT_STATE", null);
+        tick("0x4 0 0");
+        Assert.Equal(3, Get<int>(form, "menu"));
+        form.Close();
+    }
+
+    // J10 and J11: the badge opens its address or says where to go; EXIT closes and starts nothing.
+    [Fact]
+    public void BadgeAndExit()
+    {
+        var form = Open();
+        var badge = Get<RectangleF>(form, "discord");
+        Click(form, MouseButtons.Left, new PointF(badge.X + badge.Width / 2, badge.Y + badge.Height / 2));
+        Assert.Equal("No browser opened; visit https://discord.gg/EXAMPLE", Get<string>(form, "notice"));
+        Key(form, Keys.Right, Keys.Right, Keys.Right, Keys.Enter);
+        Assert.Equal("exit", form.Tag);
+        Assert.True(form.IsDisposed);
+        Assert.False(Directory.Exists(Game.Private("play-logs")));
+    }
+
+    // J12: Play.exe plays a built game, and starts Launcher.exe when there is none.
+    [Fact]
+    public void PlayStartsTheGameOrTheLauncher()
+    {
+        Built();
+        Game.SaveSettings(new Dictionary<string, object> { { "height", 720 } });
+        var play = Process.Start(new ProcessStartInfo(Path.Combine(Root, "Play.exe")) { UseShellExecute = false });
+        Assert.True(play.WaitForExit(30000));
+        Assert.Equal(0, play.ExitCode);
+        Assert.Contains("height = 720", File.ReadAllText(Directory.GetFiles(Game.Private("play-logs")).Single()));
+        Clean();
+        try
+        {
+            Process.Start(new ProcessStartInfo(Path.Combine(Root, "Play.exe")) { UseShellExecute = false }).WaitForExit();
+            Until(() => Processes("Launcher.exe").Length > 0);
+        }
+        finally { Kill("Launcher.exe"); }
+    }
+
+    // The rules the jobs rest on: hiding the user's folders, the settings' fallbacks, disc images.
+    [Fact]
+    public void RedactsTheHomeFolderAndUserName()
+    {
+        var pattern = (System.Text.RegularExpressions.Regex)Call(typeof(Game), "PrivatePattern", @"C:\Users\ann", "ann");
+        Assert.Equal(@"~\log.txt and ~/log.txt", pattern.Replace(@"C:\Users\ann\log.txt and c:/users/ann/log.txt", "~"));
+        Assert.Equal("/home/~/x and /data/anna.txt and ann", pattern.Replace("/home/ann/x and /data/anna.txt and ann", "~"));
+        Assert.Equal(@"C:\~\x", ((System.Text.RegularExpressions.Regex)Call(typeof(Game), "PrivatePattern", "C:", "bob")).Replace(@"C:\bob\x", "~"));
+        Assert.Null(Call(typeof(Game), "PrivatePattern", "", ""));
+    }
+
+    [Fact]
+    public void SettingsFallBackWhenMissingOrWrong()
+    {
+        var s = new Dictionary<string, object> { { "n", 2.0m }, { "bad", "x" }, { "flag", "yes" }, { "name", 3 }, { "widescreen", false } };
+        Assert.Equal(2, Game.Int(s, "n", 9));
+        Assert.Equal(9, Game.Int(s, "bad", 9));
+        Assert.Equal(9, Game.Int(s, "none", 9));
+        Assert.True(Game.Bool(s, "flag", true));
+        Assert.Equal("d", Game.Str(s, "name", "d"));
+        Assert.Equal("4:3", Game.ScreenShape(s));
+        Assert.Equal("16:9", Game.ScreenShape(new Dictionary<string, object>()));
+        s["screen"] = "21:9";
+        Assert.Equal("21:9", Game.ScreenShape(s));
+        Assert.Empty(Game.LoadSettings());
+        Directory.CreateDirectory(Game.Private(""));
+        File.WriteAllText(Game.Private("launcher.json"), "{ broken");
+        Assert.Empty(Game.LoadSettings());
+    }
+
+    [Fact]
+    public void IsIsoTakesExistingIsoAndXisoFiles()
+    {
+        Made(true);
+        File.Copy(Disc, Game.Private("DISC.XISO"));
+        File.Copy(Disc, Game.Private("disc.bin"));
+        Assert.True(Game.IsIso(Disc));
+        Assert.True(Game.IsIso(Game.Private("DISC.XISO")));
+        Assert.False(Game.IsIso(Game.Private("disc.bin")));
+        Assert.False(Game.IsIso(Game.Private("gone.iso")));
+        Assert.False(Game.IsIso(null));
+    }
 }
