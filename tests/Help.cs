@@ -24,7 +24,9 @@ internal static class Help
 
     public static T Get<T>(object target, string name)
     {
-        return (T)target.GetType().GetField(name, Any).GetValue(target);
+        var type = target.GetType();
+        while (type.GetField(name, Any) == null) type = type.BaseType;
+        return (T)type.GetField(name, Any).GetValue(target);
     }
 
     public static void Clean()

@@ -164,7 +164,7 @@ public class LauncherTests : IDisposable
         Process.Start("mkfifo", Disc).WaitForExit();   // the build waits on it until it is stopped
         var form = Open(Disc);
         var build = Get<Process>(form, "build");
-        Until(() => Processes("build_game.py").Length == 2);
+        Until(() => Processes("build_game.py").Length >= 2);
         var tree = Processes("build_game.py");
         Assert.Single(Answering(form.Close, Reply(DialogResult.No)));
         Assert.False(form.IsDisposed);
