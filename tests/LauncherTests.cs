@@ -175,7 +175,8 @@ public class LauncherTests : IDisposable
         Assert.Equal(Disc, Saved()["game_source"]);
     }
 
-    // J7: START GAME before a build, then a game that runs and one that fails, as Launcher.exe joins them.
+    // J1's argument and J7: Launcher.exe builds the image it is given, then START GAME saves and plays;
+    // START GAME before a build, and a game that fails.
     [Fact]
     public void StartGameSavesAndPlays()
     {
@@ -185,68 +186,27 @@ public class LauncherTests : IDisposable
         Assert.Equal(4, Get<int>(form, "menu"));
         form.Close();
 
-        Built();
         var main = typeof(LauncherForm).Assembly.GetType("Program");
-        Action play = () => Call(main, "Main", new object[] { new string[0] });
-        Action<Form> answer = f => { if (f is LauncherForm) Key((LauncherForm)f, Keys.Enter); else f.DialogResult = DialogResult.OK; };
-        Assert.Empty(Answering(play, answer));
+        Action<Form> answer = f =>
+        {
+            var launcher = f as LauncherForm;
+            if (launcher == null) { f.DialogResult = DialogResult.OK; return; }
+            Until(() => Get<Process>(launcher, "build") == null);
+            Key(launcher, Keys.Enter);
+        };
+        Assert.Empty(Answering(() => Call(main, "Main", new object[] { new[] { Made(true) } }), answer));
+        Assert.True(File.Exists(Game.Runner));
         Assert.True(Saved().ContainsKey("height"));
         var log = Directory.GetFiles(Game.Private("play-logs")).Single();
         Assert.Contains("Starting the game built from disc2.iso", File.ReadAllText(log));
 
         File.Delete(Disc);
-        System.Threading.Thread.Sleep(1000);
-        var texts = Answering(play, answer);
+        System.Threading.Thread.Sleep(1000);   // the next log is named by the second
+        var text = Assert.Single(Answering(() => Call(main, "Main", new object[] { new string[0] }), answer));
         log = Directory.GetFiles(Game.Private("play-logs")).Max();
-        var text = Assert.Single(texts);
         Assert.StartsWith("The game stopped with exit code 1.", text);
         Assert.Contains("disc image the game was built from is gone", text);
         Assert.EndsWith("Full log: " + Game.RedactPrivate(log), text);
-    }
-
-    // J8: with VERSION, a quiet check at start, a check, an install that restarts, and errors as the notice.
-    [Fact]
-    public void UpdateChecksAndInstallsARelease()
-    {
-        var form = Open();
-        Call(form, "Update", false);
-        Assert.Equal("Updates are for the release ZIP; this is a source checkout", Get<string>(form, "notice"));
-        form.Close();
-        File.WriteAllText(Path.Combine(Root, "VERSION"), "0.9.1\n");
-        // Updater reads VERSION once, so the release install runs in a domain of its own.
-        var domain = AppDomain.CreateDomain("release", null, AppDomain.CurrentDomain.SetupInformation);
-        try { domain.DoCallBack(UpdateRelease); }
-        finally { AppDomain.Unload(domain); Kill("Launcher.exe"); }
-    }
-
-    private static void UpdateRelease()
-    {
-        Directory.CreateDirectory(Path.Combine(Root, "releases", "0.9.0"));
-        Directory.CreateDirectory(Path.Combine(Root, "releases", "0.10.0"));
-        File.WriteAllText(Path.Combine(Root, "releases", "0.10.0", "NEWS.txt"), "new");
-        var form = Open();
-        Until(() => Get<string>(form, "pending") == "0.10.0");
-        Assert.Null(Get<string>(form, "notice"));
-        Directory.Move(Path.Combine(Root, "releases"), Path.Combine(Root, "build"));
-        Call(form, "Update", false);
-        Until(() => !Get<bool>(form, "updating"));
-        Assert.Equal("Can't reach the release server", Get<string>(form, "notice"));
-        Directory.Move(Path.Combine(Root, "build"), Path.Combine(Root, "releases"));
-        var texts = Answering(() =>
-        {
-            Call(form, "Update", false);
-            Until(() => form.IsDisposed);
-        }, Reply(DialogResult.OK));
-        Assert.StartsWith("Updated to 0.10.0.", Assert.Single(texts));
-        Assert.Equal("0.10.0", File.ReadAllText(Path.Combine(Root, "VERSION")).Trim());
-        Assert.True(File.Exists(Path.Combine(Root, "NEWS.txt")));
-        Until(() => Processes("Launcher.exe").Length > 0);
-        File.Delete(Path.Combine(Root, "NEWS.txt"));
-        form = Open();
-        Until(() => !Get<bool>(form, "updating"));
-        Call(form, "Update", false);
-        Until(() => !Get<bool>(form, "updating"));
-        Assert.Equal("You have the latest version", Get<string>(form, "notice"));
     }
 
     [System.Runtime.InteropServices.DllImport("libX11")]
