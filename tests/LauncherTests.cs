@@ -209,6 +209,51 @@ public class LauncherTests : IDisposable
         Assert.EndsWith("Full log: " + Game.RedactPrivate(log), text);
     }
 
+    // J8: with VERSION, a quiet check at start, a check, an install that restarts, and errors as the notice.
+    [Fact]
+    public void UpdateChecksAndInstallsARelease()
+    {
+        var form = Open();
+        Call(form, "Update", false);
+        Assert.Equal("Updates are for the release ZIP; this is a source checkout", Get<string>(form, "notice"));
+        form.Close();
+        File.WriteAllText(Path.Combine(Root, "VERSION"), "0.9.1\n");
+        // Updater reads VERSION once, so the release install runs in a domain of its own.
+        var domain = AppDomain.CreateDomain("release", null, AppDomain.CurrentDomain.SetupInformation);
+        try { domain.DoCallBack(UpdateRelease); }
+        finally { AppDomain.Unload(domain); Kill("Launcher.exe"); }
+    }
+
+    private static void UpdateRelease()
+    {
+        Directory.CreateDirectory(Path.Combine(Root, "releases", "0.9.0"));
+        Directory.CreateDirectory(Path.Combine(Root, "releases", "0.10.0"));
+        File.WriteAllText(Path.Combine(Root, "releases", "0.10.0", "NEWS.txt"), "new");
+        var form = Open();
+        Until(() => Get<string>(form, "pending") == "0.10.0");
+        Assert.Null(Get<string>(form, "notice"));
+        Directory.Move(Path.Combine(Root, "releases"), Path.Combine(Root, "build"));
+        Call(form, "Update", false);
+        Until(() => !Get<bool>(form, "updating"));
+        Assert.Equal("Can't reach the release server", Get<string>(form, "notice"));
+        Directory.Move(Path.Combine(Root, "build"), Path.Combine(Root, "releases"));
+        var texts = Answering(() =>
+        {
+            Call(form, "Update", false);
+            Until(() => form.IsDisposed);
+        }, Reply(DialogResult.OK));
+        Assert.StartsWith("Updated to 0.10.0.", Assert.Single(texts));
+        Assert.Equal("0.10.0", File.ReadAllText(Path.Combine(Root, "VERSION")).Trim());
+        Assert.True(File.Exists(Path.Combine(Root, "NEWS.txt")));
+        Until(() => Processes("Launcher.exe").Length > 0);
+        File.Delete(Path.Combine(Root, "NEWS.txt"));
+        form = Open();
+        Until(() => !Get<bool>(form, "updating"));
+        Call(form, "Update", false);
+        Until(() => !Get<bool>(form, "updating"));
+        Assert.Equal("You have the latest version", Get<string>(form, "notice"));
+    }
+
     [System.Runtime.InteropServices.DllImport("libX11")]
     private static extern int XChangeProperty(IntPtr display, IntPtr window, IntPtr property, IntPtr type, int format, int mode, ref IntPtr data, int count);
 
