@@ -88,6 +88,7 @@ public class VoiceEditorTests : IDisposable
         Assert.Empty(Names(editor, 2));
         Assert.Equal(new[] { "ayane_KO_01.wav" }, Names(editor, 3));
         Assert.Equal("Ayane: 4 clips  -  " + Aya, Status(editor));
+        Assert.Equal("Ayane", Get<ListBox>(editor, "fighters").Text);
         Get<ListBox>(editor, "fighters").SelectedIndex = 1;
         Assert.StartsWith("Bass: 0 clips (silent in game", Status(editor));
     }
