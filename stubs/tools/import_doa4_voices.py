@@ -1,4 +1,4 @@
-# Stand-in for the voice importer, which decodes the DOA4 disc's voice banks. With
+# Stand-in for the voice importer, which decodes the voice banks of the disc's snd.afs. With
 # --save-selections it checks that snd.afs is an AFS archive and writes
 # tools/doa4_voice_selections.json beside itself: for each fighter folder under --out that has a
 # selections/ folder, its clips' names with their SHA-256 and its voice.ini values.
