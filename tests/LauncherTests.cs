@@ -128,10 +128,12 @@ public class LauncherTests : IDisposable
         Assert.True(form.IsDisposed);
     }
 
-    // J4 and J5: an image from the argument, a drop, or none; a build that succeeds and one that fails.
+    // J4 and J5: an image from the argument, a drop, or none; a build that succeeds and one that fails;
+    // the build keeps a profile's shape that the menu doesn't name.
     [Fact]
     public void ChoosingAnImageBuildsTheGame()
     {
+        Game.SaveSettings(new Dictionary<string, object> { { "screen", "12:5" } });
         var form = Open();
         Key(form, Keys.Down, Keys.Right, Keys.Enter);
         Assert.Equal("Choose your Disc 2 ISO first", Get<string>(form, "notice"));
@@ -142,6 +144,7 @@ public class LauncherTests : IDisposable
         Assert.True(Get<bool>(form, "built"));
         Assert.True(File.Exists(Game.Runner));
         Assert.Contains("Built build", File.ReadAllText(Game.Private("build.log")));
+        Assert.Equal("12:5", Saved()["screen"]);
         form.Close();
 
         Clean();
@@ -156,7 +159,8 @@ public class LauncherTests : IDisposable
         form.Close();
     }
 
-    // J6: closing during a build asks; No keeps both, Yes ends the build's whole tree and saves.
+    // J6: closing during a build asks; No keeps both, Yes ends the build's whole tree and saves;
+    // Yes after the build ended under the question closes without an error.
     [Fact]
     public void ClosingDuringABuildStopsItOnYes()
     {
@@ -173,6 +177,20 @@ public class LauncherTests : IDisposable
         Assert.True(form.IsDisposed);
         Until(() => tree.All(id => !Directory.Exists("/proc/" + id)));
         Assert.Equal(Disc, Saved()["game_source"]);
+
+        form = Open(Disc);
+        Form question = null;
+        Exception thrown = null;
+        System.Threading.ThreadExceptionEventHandler caught = (s, e) => thrown = e.Exception;
+        Application.ThreadException += caught;
+        var texts = Answering(form.Close, f =>
+        {
+            if (question == null) { question = f; File.WriteAllText(Disc, ""); }   // the build fails on it
+            else { f.DialogResult = DialogResult.OK; question.DialogResult = DialogResult.Yes; }
+        });
+        Application.ThreadException -= caught;
+        Assert.StartsWith("The build failed", texts[1]);
+        Assert.Null(thrown);
     }
 
     // J1's argument and J7: Launcher.exe builds the image it is given, then START GAME saves and plays;

@@ -179,8 +179,10 @@ public class VoiceEditorTests : IDisposable
         File.WriteAllText(Path.Combine(Voices, "snd-afs.txt"), afs);
         var json = Path.Combine(Root, "tools", "doa4_voice_selections.json");
         File.Delete(json);
+        var open = Directory.GetFiles("/proc/self/fd").Length;
         var texts = Answering(() => { Call(editor, "SaveMapping"); Until(() => editor.Enabled); }, Reply(DialogResult.OK));
         Assert.Equal("Saved 1 fighters and 1 clips (the archive holds 7 entries).", Assert.Single(texts));
+        Assert.Equal(open, Directory.GetFiles("/proc/self/fd").Length);   // the importer's pipes are closed
         var saved = File.ReadAllText(json);
         Assert.Contains("\"ayane_KO_01.wav\"", saved);
         Assert.Contains("\"volume_db\": \"2.5\"", saved);

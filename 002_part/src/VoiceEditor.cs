@@ -194,6 +194,9 @@ info.RedirectStandardOutput = true;
         // errors is complete before it is appended.
         process.WaitForExit();
         code = process.ExitCode;
+        // Dispose closes only the streams read through events, so standard output is closed here.
+        process.StandardOutput.Dispose();
+        process.Dispose();
         return output + errors;
         }
         // Reached only when neither python nor py could be started.

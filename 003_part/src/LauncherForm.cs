@@ -24,8 +24,8 @@ internal class LauncherForm : Form
     private static readonly int[] Samples = { 1, 2, 4, 8, 16, 32 };
 
     /// <summary>
-    /// Index 3 (21:9) is special. Settings() saves the game's own ultrawide shape for it, and a
-    /// saved shape the menu doesn't name also shows as this entry.
+    /// Index 3 (21:9) is special. A saved shape the menu doesn't name shows as this entry, and
+    /// Settings() saves that shape for it, or else the game's own ultrawide shape.
     /// </summary>
     private static readonly string[] Screens = { "4:3", "16:9", "16:10", "21:9", "32:9" };
 
@@ -166,7 +166,7 @@ internal class LauncherForm : Form
         screen = new Row { Label = "Screen",
             Info = "Widescreen widens the game's own camera; its 16:9 menus keep their shape",
             Names = Screens, Index = shape >= 0 ? shape : 3, Default = 1 };
-        // A profile shape outside Screens is kept here so that OnFormClosing can write it back
+        // A profile shape outside Screens is kept here so that Settings() can write it back
         // unchanged when the row is still on 21:9.
         savedShape = shape >= 0 ? null : Game.ScreenShape(saved);
         renderer = Choice("Renderer", "Vulkan can run smoother on some GPUs, such as AMD handhelds",
@@ -336,8 +336,8 @@ internal class LauncherForm : Form
             { "msaa", Samples[msaa.Index] },
             { "smaa", smaa.Index == 1 },
             { "widescreen", screen.Index != 0 },
-            // Ultrawide is the game's own ratio; any other choice is the literal one.
-            { "screen", screen.Index == 3 ? Game.UltrawideShape() : Screens[screen.Index] },
+            // 21:9 is the profile's own shape or the game's ultrawide ratio; any other is literal.
+            { "screen", screen.Index == 3 ? savedShape ?? Game.UltrawideShape() : Screens[screen.Index] },
             { "vulkan", renderer.Index == 1 },
             { "vrr", vrr.Index == 1 },
             { "skipIntro", intro.Index == 1 },
@@ -713,14 +713,15 @@ internal class LauncherForm : Form
             }
             timer.Stop();
             // /T ends the whole process tree that the build started, not just its first process.
-            // /F forces it.
-            using (var kill = Process.Start(new ProcessStartInfo("taskkill",
-                "/T /F /PID " + build.Id) { UseShellExecute = false, CreateNoWindow = true }))
-                kill.WaitForExit();
+            // /F forces it. A build that finished while the question was open is already gone.
+            if (build != null)
+                using (var kill = Process.Start(new ProcessStartInfo("taskkill",
+                    "/T /F /PID " + build.Id) { UseShellExecute = false, CreateNoWindow = true }))
+                    kill.WaitForExit();
         }
         var values = Settings();
-        // Settings() would turn 21:9 into Game.UltrawideShape(). This puts the profile's own shape
-        // back if the row was left on the entry that stood in for it.
+        // As in Settings(), the profile's own shape stays if the row was left on the entry that
+        // stood in for it.
         if (screen.Index == 3 && savedShape != null) values["screen"] = savedShape;
         try { Game.SaveSettings(values); }
         catch (IOException) { }         // an unwritable profile must not strand the window open
