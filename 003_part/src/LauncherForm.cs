@@ -720,9 +720,6 @@ internal class LauncherForm : Form
                     kill.WaitForExit();
         }
         var values = Settings();
-        // As in Settings(), the profile's own shape stays if the row was left on the entry that
-        // stood in for it.
-        if (screen.Index == 3 && savedShape != null) values["screen"] = savedShape;
         try { Game.SaveSettings(values); }
         catch (IOException) { }         // an unwritable profile must not strand the window open
         catch (UnauthorizedAccessException) { }
