@@ -223,7 +223,7 @@ internal class LauncherForm : Form
         // Whether the game is built is decided by the runner file existing.
         menu = built ? PlayPage : BuildPage;     // fresh installs start at the build
 
-        Text = "Dead or Alive 2 Ultimate";
+        Text = Game.Title;
         Icon = Icon.ExtractAssociatedIcon(Application.ExecutablePath);
         FormBorderStyle = FormBorderStyle.None;  // a chromeless window provides its own drag handle
         StartPosition = FormStartPosition.CenterScreen;
@@ -317,7 +317,7 @@ internal class LauncherForm : Form
         if (error == null && installed && version != null)
         {
             MessageBox.Show("Updated to " + version + ". The launcher restarts; choose Build again to apply it to the game.",
-                "Dead or Alive 2 Ultimate");
+                Game.Title);
             // A new launcher is started first, then this one closes. installing is already false,
             // so OnFormClosing won't cancel the close.
             Process.Start(Path.Combine(Game.Root, "Launcher.exe"));
@@ -365,10 +365,10 @@ internal class LauncherForm : Form
     }
 
     /// <summary>
-    /// 900 is W minus both Side margins. For example, the video page's 8 rows give columns 112 px
-    /// wide. The Max keeps the empty action pages from dividing by zero.
+    /// For example, the video page's 8 rows give columns 112 px wide. The Max keeps the empty
+    /// action pages from dividing by zero.
     /// </summary>
-    private int ColW { get { return 900 / Math.Max(Rows.Length, 1); } }
+    private int ColW { get { return (W - 2 * Side) / Math.Max(Rows.Length, 1); } }
 
     // The index of the nearest height at or below h.
     private static int Nearest(int h)
@@ -612,7 +612,7 @@ internal class LauncherForm : Form
                 tabs[i], near);
             if (i == menu)
                 g.FillRectangle(new LinearGradientBrush(new RectangleF(tx - 1, 0, tw + 2, 1),
-                    Rgb(247, 220, 181), Rgb(201, 138, 85), 0f), tx, 520, tw, 3);
+                    Rgb(247, 220, 181), Rgb(201, 138, 85), 0f), tx, TabY + TabH, tw, 3);
             tx += tw + 18;
         }
     }
@@ -628,9 +628,7 @@ internal class LauncherForm : Form
         }
         if (Game.Python == null)
         {
-            MessageBox.Show(
-                "Install Python 3.12 or newer from https://www.python.org/downloads/windows/" +
-                " and tick Add python.exe to PATH.", "Dead or Alive 2 Ultimate");
+            MessageBox.Show(Game.PythonMessage, Game.Title);
             return;
         }
         // The build reads the current choices, so they are saved before it starts.
@@ -689,7 +687,7 @@ internal class LauncherForm : Form
             notice = "Build failed; see private\\build.log";
             // The message shows only the last 8 lines. The full output is in buildLog.
             MessageBox.Show("The build failed:\n\n" + string.Join("\n", lines.Skip(Math.Max(0, lines.Length - 8))) +
-                "\n\nFull output: " + Game.RedactPrivate(buildLog), "Dead or Alive 2 Ultimate");
+                "\n\nFull output: " + Game.RedactPrivate(buildLog), Game.Title);
         }
     }
 
@@ -705,7 +703,7 @@ internal class LauncherForm : Form
         }
         if (build != null && !build.HasExited)
         {
-            if (MessageBox.Show("Stop the build?", "Dead or Alive 2 Ultimate", MessageBoxButtons.YesNo)
+            if (MessageBox.Show("Stop the build?", Game.Title, MessageBoxButtons.YesNo)
                 != DialogResult.Yes)
             {
                 e.Cancel = true;

@@ -20,8 +20,8 @@ static class Program
             Game.SaveSettings(lf.Settings());
             string err = Game.Play();
             // Game.Play reports failure by returning a message, and null means success.
-            if (err != null) MessageBox.Show(err, "Dead or Alive 2 Ultimate");
+            if (err != null) MessageBox.Show(err, Game.Title);
         }
-        catch (Exception ex) { MessageBox.Show(ex.Message, "Dead or Alive 2 Ultimate"); }
+        catch (Exception ex) { MessageBox.Show(ex.Message, Game.Title); }
     }
 }

@@ -15,7 +15,7 @@ internal static class Program
             {
                 string failure = Game.Play();
                 // A null result means no failure was reported, so no message box appears.
-                if (failure != null) MessageBox.Show(failure, "Dead or Alive 2 Ultimate");
+                if (failure != null) MessageBox.Show(failure, Game.Title);
             }
             else
             {
@@ -24,7 +24,7 @@ internal static class Program
         }
         catch (Exception error)
         {
-            MessageBox.Show(error.Message, "Dead or Alive 2 Ultimate");
+            MessageBox.Show(error.Message, Game.Title);
         }
     }
 }
