@@ -717,8 +717,7 @@ internal class LauncherForm : Form
                     "/T /F /PID " + build.Id) { UseShellExecute = false, CreateNoWindow = true }))
                     kill.WaitForExit();
         }
-        var values = Settings();
-        try { Game.SaveSettings(values); }
+        try { Game.SaveSettings(Settings()); }
         catch (IOException) { }         // an unwritable profile must not strand the window open
         catch (UnauthorizedAccessException) { }
     }
@@ -966,8 +965,7 @@ internal class LauncherForm : Form
     protected override void OnMouseClick(MouseEventArgs e)
     {
         if (build == null) notice = null;
-        int x = e.X;
-        int t = HitTab(x, e.Y), c = HitColumn(x, e.Y);
+        int t = HitTab(e.X, e.Y), c = HitColumn(e.X, e.Y);
         if (e.Button == MouseButtons.Left && discord.Contains(e.Location))
         {
             OpenDiscord();
@@ -985,7 +983,7 @@ internal class LauncherForm : Form
             {
                 // An action cell acts; anything else adjusts toward the clicked edge.
                 if (Rows[c].Action != null) Accept();
-                else ChangeValue(x < Side + c * ColW + ColW / 2 ? -1 : 1);
+                else ChangeValue(e.X < Side + c * ColW + ColW / 2 ? -1 : 1);
                 Invalidate();
             }
         }

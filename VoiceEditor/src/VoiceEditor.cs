@@ -160,8 +160,7 @@ void SaveMapping()
     // the py launcher; whichever starts is the one used.
     static string RunPython(string directory, string arguments, out int code)
     {
-        string[] fronts = new string[] { "python", "py" };
-        foreach (string front in fronts)
+        foreach (string front in new string[] { "python", "py" })
         {
         StringBuilder errors = new StringBuilder();
         // The py launcher gets -3 so it picks a Python 3 interpreter rather than whatever its
@@ -219,10 +218,9 @@ info.RedirectStandardOutput = true;
         menu.Items.Add("Play", null, delegate { Play(pool); });
         // Each list's menu offers a move to every other list, so the four lists get three move
         // entries each.
-        foreach (Pool target in pools) if ((object)target != (object)pool)
+        foreach (Pool target in pools) if (target != pool)
         {
-            Pool destination = target; // the closure below must capture this pool's value, not the loop's
-            menu.Items.Add("Move to " + destination.Title, null, delegate { MoveClips(pool, destination); });
+            menu.Items.Add("Move to " + target.Title, null, delegate { MoveClips(pool, target); });
         }
         menu.Items.Add("Remove", null, delegate { Remove(pool); });
         pool.List.ContextMenuStrip = menu;

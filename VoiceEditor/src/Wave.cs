@@ -14,7 +14,7 @@ static class Wave {
             int size = BitConverter.ToInt32(d, p + 4);
             // A negative size or one running past the end is cut to the bytes that remain, so
             // reads stay inside the array.
-            if (size < 0 || (long)p + 8 + size > (long)d.Length) size = d.Length - p - 8;
+            if (size < 0 || (long)p + 8 + size > d.Length) size = d.Length - p - 8;
             if (id == "fmt " && size >= 16) {
                 fmt = BitConverter.ToUInt16(d, p + 8);
                 ch = BitConverter.ToUInt16(d, p + 10);
