@@ -141,21 +141,21 @@ internal static class Game
     public static Process StartPython(string script, string arguments, Action<string> onLine)
     {
         // Callers must check Python for null first, since the first element is the executable.
-        var started = new ProcessStartInfo(Python[0], String.Join(" ", Python.Skip(1)) + " -u \"" + Path.Combine(Root, script) + "\" " + arguments) {
+        var info = new ProcessStartInfo(Python[0], String.Join(" ", Python.Skip(1)) + " -u \"" + Path.Combine(Root, script) + "\" " + arguments) {
             UseShellExecute = false, CreateNoWindow = true, WorkingDirectory = Root,
             RedirectStandardOutput = true, RedirectStandardError = true,
             StandardOutputEncoding = Encoding.UTF8, StandardErrorEncoding = Encoding.UTF8
         };
-        started.EnvironmentVariables["PYTHONUTF8"] = "1";
+        info.EnvironmentVariables["PYTHONUTF8"] = "1";
         // The bundled interpreter is isolated from environment and user site-packages so a system
         // install cannot change what it imports.
         if (Python[0] == BundledPython)
         {
-            started.EnvironmentVariables.Remove("PYTHONHOME");
-            started.EnvironmentVariables.Remove("PYTHONPATH");
-            started.EnvironmentVariables["PYTHONNOUSERSITE"] = "1";
+            info.EnvironmentVariables.Remove("PYTHONHOME");
+            info.EnvironmentVariables.Remove("PYTHONPATH");
+            info.EnvironmentVariables["PYTHONNOUSERSITE"] = "1";
         }
-        var process = new Process { StartInfo = started };
+        var process = new Process { StartInfo = info };
         // Both handlers run on pool threads and may call onLine at the same time, so callbacks
         // must lock.
         process.OutputDataReceived += delegate (object sender, DataReceivedEventArgs e) { if (e.Data != null) onLine(RedactPrivate(e.Data)); };

@@ -543,11 +543,11 @@ internal class LauncherForm : Form
             g.DrawString(hint[1], smallFont, new SolidBrush(muted), new RectangleF(x, 0, w + 4, TopH), near);
             // The blank hint is the up/down pill, drawn TabH wide to fit two arrows. The letter
             // pills are 20 px wide.
-            float bs = hint[0] == "" ? TabH : 20;
-            x -= bs + 6;
-            g.FillPath(new SolidBrush(Rgb(242, 227, 207)), Pill(x, (TopH - 20) / 2f, bs, 20));
+            float pillW = hint[0] == "" ? TabH : 20;
+            x -= pillW + 6;
+            g.FillPath(new SolidBrush(Rgb(242, 227, 207)), Pill(x, (TopH - 20) / 2f, pillW, 20));
             if (hint[0] == "") { Arrow(g, x + 9, 24, 0, -1, ink); Arrow(g, x + 17, 20, 0, 1, ink); }
-            else g.DrawString(hint[0], smallFont, new SolidBrush(ink), new RectangleF(x, (TopH - 20) / 2f, bs, 20), center);
+            else g.DrawString(hint[0], smallFont, new SolidBrush(ink), new RectangleF(x, (TopH - 20) / 2f, pillW, 20), center);
             x -= 22;
         }
 

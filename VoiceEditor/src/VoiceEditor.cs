@@ -114,17 +114,17 @@ void SaveMapping()
         return;
     }
 
-    string afs = Path.Combine(root, "snd-afs.txt");
-    string disc = File.Exists(afs) ? File.ReadAllText(afs).Trim() : null;
-    if (disc == null || !File.Exists(disc))
+    string remembered = Path.Combine(root, "snd-afs.txt");
+    string archive = File.Exists(remembered) ? File.ReadAllText(remembered).Trim() : null;
+    if (archive == null || !File.Exists(archive))
     {
         using (OpenFileDialog dialog = new OpenFileDialog())
         {
             dialog.Title = "Choose snd.afs from your extracted DOA4 disc";
             dialog.Filter = "snd.afs|snd.afs|AFS archives (*.afs)|*.afs";
             if (dialog.ShowDialog(this) != DialogResult.OK) return;
-            disc = dialog.FileName;
-            File.WriteAllText(afs, disc);
+            archive = dialog.FileName;
+            File.WriteAllText(remembered, archive);
         }
     }
 
@@ -135,7 +135,7 @@ void SaveMapping()
     Enabled = false;
     // Every path is quoted so folders with spaces reach the script as single arguments; a path
     // holding a quote mark would still split.
-    string arguments = "\"" + script + "\" \"" + disc + "\" --save-selections --out \"" + root + "\"";
+    string arguments = "\"" + script + "\" \"" + archive + "\" --save-selections --out \"" + root + "\"";
     // The script can run for minutes, so it runs off the UI thread; everything that touches
     // controls goes back through BeginInvoke.
     new System.Threading.Thread(delegate()
@@ -273,7 +273,7 @@ info.RedirectStandardOutput = true;
         // The loading flag keeps the settings that LoadSettings writes into the controls from
         // being saved straight back while a fighter loads.
         EventHandler changed = delegate { if (!loading) SaveSettings(); };
-        foreach (NumericUpDown box2 in new NumericUpDown[] { mediumFrom, heavyFrom, meterLow, meterHigh, gap, volume }) box2.ValueChanged += changed;
+        foreach (NumericUpDown number in new NumericUpDown[] { mediumFrom, heavyFrom, meterLow, meterHigh, gap, volume }) number.ValueChanged += changed;
         heavyAlways.CheckedChanged += changed;
         return box;
     }
