@@ -102,59 +102,59 @@ internal class VoiceEditor : Form
     }
 
     // Runs tools\import_doa4_voices.py with --save-selections on a background
-// thread, asking once for the DOA4 disc's snd.afs and remembering it in
-// snd-afs.txt.
-void SaveMapping()
-{
-    string repo = RepoRoot;
-    string script = repo == null ? null : Path.Combine(Path.Combine(repo, "tools"), "import_doa4_voices.py");
-    if (script == null || !File.Exists(script))
+    // thread, asking once for the DOA4 disc's snd.afs and remembering it in
+    // snd-afs.txt.
+    void SaveMapping()
     {
-        MessageBox.Show(this, "tools\\import_doa4_voices.py was not found beside the private folder.", Text);
-        return;
-    }
-
-    string remembered = Path.Combine(root, "snd-afs.txt");
-    string archive = File.Exists(remembered) ? File.ReadAllText(remembered).Trim() : null;
-    if (archive == null || !File.Exists(archive))
-    {
-        using (OpenFileDialog dialog = new OpenFileDialog())
+        string repo = RepoRoot;
+        string script = repo == null ? null : Path.Combine(Path.Combine(repo, "tools"), "import_doa4_voices.py");
+        if (script == null || !File.Exists(script))
         {
-            dialog.Title = "Choose snd.afs from your extracted DOA4 disc";
-            dialog.Filter = "snd.afs|snd.afs|AFS archives (*.afs)|*.afs";
-            if (dialog.ShowDialog(this) != DialogResult.OK) return;
-            archive = dialog.FileName;
-            File.WriteAllText(remembered, archive);
+            MessageBox.Show(this, "tools\\import_doa4_voices.py was not found beside the private folder.", Text);
+            return;
         }
-    }
 
-    Say("Saving the mapping: decoding DOA4's voice banks to match your clips (a minute or two)...");
-    UseWaitCursor = true;
-    // The whole form is disabled while the script runs, so a second save or a fighter switch
-    // cannot start against the same output folder.
-    Enabled = false;
-    // Every path is quoted so folders with spaces reach the script as single arguments; a path
-    // holding a quote mark would still split.
-    string arguments = "\"" + script + "\" \"" + archive + "\" --save-selections --out \"" + root + "\"";
-    // The script can run for minutes, so it runs off the UI thread; everything that touches
-    // controls goes back through BeginInvoke.
-    new System.Threading.Thread(delegate()
-    {
-        // Stays -1 when RunPython throws, so a failure to even start counts as a failed save in
-        // the message below.
-        int code = -1;
-        string output;
-        try { output = RunPython(repo, arguments, out code); }
-        catch (Exception ex) { output = ex.Message; }
-        BeginInvoke((MethodInvoker)delegate()
+        string remembered = Path.Combine(root, "snd-afs.txt");
+        string archive = File.Exists(remembered) ? File.ReadAllText(remembered).Trim() : null;
+        if (archive == null || !File.Exists(archive))
         {
-            Enabled = true;
-            UseWaitCursor = false;
-            Say(code == 0 ? "Mapping saved to tools\\doa4_voice_selections.json." : "Saving the mapping failed.");
-            MessageBox.Show(this, output.Trim(), code == 0 ? "Mapping saved" : "Saving the mapping failed");
-        });
-    }) { IsBackground = true }.Start();
-}
+            using (OpenFileDialog dialog = new OpenFileDialog())
+            {
+                dialog.Title = "Choose snd.afs from your extracted DOA4 disc";
+                dialog.Filter = "snd.afs|snd.afs|AFS archives (*.afs)|*.afs";
+                if (dialog.ShowDialog(this) != DialogResult.OK) return;
+                archive = dialog.FileName;
+                File.WriteAllText(remembered, archive);
+            }
+        }
+
+        Say("Saving the mapping: decoding DOA4's voice banks to match your clips (a minute or two)...");
+        UseWaitCursor = true;
+        // The whole form is disabled while the script runs, so a second save or a fighter switch
+        // cannot start against the same output folder.
+        Enabled = false;
+        // Every path is quoted so folders with spaces reach the script as single arguments; a path
+        // holding a quote mark would still split.
+        string arguments = "\"" + script + "\" \"" + archive + "\" --save-selections --out \"" + root + "\"";
+        // The script can run for minutes, so it runs off the UI thread; everything that touches
+        // controls goes back through BeginInvoke.
+        new System.Threading.Thread(delegate()
+        {
+            // Stays -1 when RunPython throws, so a failure to even start counts as a failed save in
+            // the message below.
+            int code = -1;
+            string output;
+            try { output = RunPython(repo, arguments, out code); }
+            catch (Exception ex) { output = ex.Message; }
+            BeginInvoke((MethodInvoker)delegate()
+            {
+                Enabled = true;
+                UseWaitCursor = false;
+                Say(code == 0 ? "Mapping saved to tools\\doa4_voice_selections.json." : "Saving the mapping failed.");
+                MessageBox.Show(this, output.Trim(), code == 0 ? "Mapping saved" : "Saving the mapping failed");
+            });
+        }) { IsBackground = true }.Start();
+    }
 
     // Run a Python script, returning its output. python is tried first, then
     // the py launcher; whichever starts is the one used.
@@ -162,41 +162,41 @@ void SaveMapping()
     {
         foreach (string front in new string[] { "python", "py" })
         {
-        StringBuilder errors = new StringBuilder();
-        // The py launcher gets -3 so it picks a Python 3 interpreter rather than whatever its
-        // default is.
-        ProcessStartInfo info = new ProcessStartInfo(front, (front == "py" ? "-3 " : "") + arguments);
-        info.WorkingDirectory = directory;
-        info.UseShellExecute = false;
-        info.CreateNoWindow = true;
-info.RedirectStandardOutput = true;
-        info.RedirectStandardError = true;
-        Process process;
-        // Only Win32Exception, raised when the executable cannot be found, moves on to the next
-        // front; any other start failure propagates to the caller.
-        try { process = Process.Start(info); }
-        catch (System.ComponentModel.Win32Exception) { continue; /* not found; try the next front */ }
-        // Both streams are drained while waiting: a full pipe buffer would block
-        // the child, and its exit would never be reached.
-        process.ErrorDataReceived += delegate(object sender, DataReceivedEventArgs e)
-        {
-            // "Invalid data" and "would have to skip" warnings are left out.
-            if (e.Data != null && e.Data.IndexOf("Invalid data", StringComparison.Ordinal) < 0
-                && e.Data.IndexOf("would have to skip", StringComparison.Ordinal) < 0)
-                errors.AppendLine(e.Data);
-        };
-        process.BeginErrorReadLine();
-        // Standard output is read on this thread while standard error arrives through events, so
-        // neither pipe fills and stalls the child.
-        string output = process.StandardOutput.ReadToEnd();
-        // The argument-free WaitForExit also waits for the asynchronous error reads to finish, so
-        // errors is complete before it is appended.
-        process.WaitForExit();
-        code = process.ExitCode;
-        // Dispose closes only the streams read through events, so standard output is closed here.
-        process.StandardOutput.Dispose();
-        process.Dispose();
-        return output + errors;
+            StringBuilder errors = new StringBuilder();
+            // The py launcher gets -3 so it picks a Python 3 interpreter rather than whatever its
+            // default is.
+            ProcessStartInfo info = new ProcessStartInfo(front, (front == "py" ? "-3 " : "") + arguments);
+            info.WorkingDirectory = directory;
+            info.UseShellExecute = false;
+            info.CreateNoWindow = true;
+            info.RedirectStandardOutput = true;
+            info.RedirectStandardError = true;
+            Process process;
+            // Only Win32Exception, raised when the executable cannot be found, moves on to the next
+            // front; any other start failure propagates to the caller.
+            try { process = Process.Start(info); }
+            catch (System.ComponentModel.Win32Exception) { continue; /* not found; try the next front */ }
+            // Both streams are drained while waiting: a full pipe buffer would block
+            // the child, and its exit would never be reached.
+            process.ErrorDataReceived += delegate(object sender, DataReceivedEventArgs e)
+            {
+                // "Invalid data" and "would have to skip" warnings are left out.
+                if (e.Data != null && e.Data.IndexOf("Invalid data", StringComparison.Ordinal) < 0
+                    && e.Data.IndexOf("would have to skip", StringComparison.Ordinal) < 0)
+                    errors.AppendLine(e.Data);
+            };
+            process.BeginErrorReadLine();
+            // Standard output is read on this thread while standard error arrives through events, so
+            // neither pipe fills and stalls the child.
+            string output = process.StandardOutput.ReadToEnd();
+            // The argument-free WaitForExit also waits for the asynchronous error reads to finish, so
+            // errors is complete before it is appended.
+            process.WaitForExit();
+            code = process.ExitCode;
+            // Dispose closes only the streams read through events, so standard output is closed here.
+            process.StandardOutput.Dispose();
+            process.Dispose();
+            return output + errors;
         }
         // Reached only when neither python nor py could be started.
         code = -1;
