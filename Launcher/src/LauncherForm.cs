@@ -845,7 +845,7 @@ internal class LauncherForm : Form
         base.OnDeactivate(e);
         // A key released under another window never reaches OnKeyUp, so without this Down would
         // stay held and later presses would count as repeats.
-        downHeld = false;   // a release under another window never reaches OnKeyUp
+        downHeld = false;
     }
 
     // The controller's buttons last seen; they press keys while the launcher is active.
@@ -857,7 +857,7 @@ internal class LauncherForm : Form
         gameSource = path;
         chooseGame.Info = SourceName();
         // This shows the row the hint names, then the build starts at once.
-        menu = BuildPage;                      // the page with the row the hint names
+        menu = BuildPage;
         inPage = true;
         row = 1;                               // Build, beside Disc 2 ISO
         StartBuild();
@@ -903,7 +903,7 @@ internal class LauncherForm : Form
             // Only the D-pad bits (0x1 to 0x8) repeat while held. A held A, B, Start or Back
             // presses once. A repeat waits for padRepeat: 400 ms after a fresh press, then every
             // 120 ms.
-            if (!fresh && (bit > 8 || time < padRepeat)) continue;   // held repeats step only the D-pad
+            if (!fresh && (bit > 8 || time < padRepeat)) continue;
             padRepeat = time.AddMilliseconds(fresh ? 400 : 120);
             Press(PadKeys[i], !fresh);
             break;

@@ -175,7 +175,7 @@ internal class VoiceEditor : Form
             // Only Win32Exception, raised when the executable cannot be found, moves on to the next
             // front; any other start failure propagates to the caller.
             try { process = Process.Start(info); }
-            catch (System.ComponentModel.Win32Exception) { continue; /* not found; try the next front */ }
+            catch (System.ComponentModel.Win32Exception) { continue; }
             // Both streams are drained while waiting: a full pipe buffer would block
             // the child, and its exit would never be reached.
             process.ErrorDataReceived += delegate(object sender, DataReceivedEventArgs e)
